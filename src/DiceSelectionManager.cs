@@ -3,6 +3,7 @@ using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
+using Assets.Scripts;
 
 /// <summary>
 /// Shows this round's dice, counts cards given to each side, and passes the paired dice to the
@@ -166,7 +167,7 @@ public class DiceSelectionManager : MonoBehaviour
 
         if(Mathf.Abs(playerWill - enemyWill) >= 2) return false;
         // Refuses a card that would reach CardManager's card count with the sides still unequal.
-        if(CardManager.instance.GetCardsNumber() == playerWill + enemyCardsNumber && playerWill != enemyWill) return false;
+        if(CardManager.instance.GetCardsNumber() == playerWill + enemyWill && playerWill != enemyWill) return false;
 
         return true;
     }

@@ -2,8 +2,6 @@ using JetBrains.Annotations;
 using DG.Tweening;
 using Assets.Scripts;
 using UnityEngine;
-using UnityEngine.Animations;
-using UnityEngine.UIElements;
 
 /// <summary>
 /// One face of a die. Dice reads its value when this side is the lowest.

@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+
+namespace Assets.Scripts
+{
+    [Serializable]
+    public class AudioData
+    {
+        public AudioClip clip;
+    }
+}
