@@ -260,7 +260,7 @@ public static class Host
         coin.Add<BoxCollider>(new { size = new Vector3(0.5f, 0.1f, 0.5f) });
         var scales = Make("Scales", new Vector3(-20, 0, 0)).transform;
         var scale = Make("Scale", parent: scales);
-        scale.Add<BoxCollider>(new { size = new Vector3(3, 0.2f, 3) });
+        scale.Add<BoxCollider>(new { center = new Vector3(0, -0.4f, 0), size = new Vector3(3, 1, 3) });
         var coins = Make("PlayerCoins").Add<PlayerCoins>(new
         {
             debt = 60, coin, scale = scale.transform, measurement = Make("Measure", new Vector3(2, 0, 0), scales).transform,
