@@ -16,7 +16,7 @@ using UnityEngine.UI;
 /// </summary>
 public static class Host
 {
-    public const int DiceLayer = 6, HandLayer = 7, CardsLayer = 8;
+    const int DiceLayer = 6, HandLayer = 7, CardsLayer = 8;
     static readonly string[] sceneNames = { "menu", "game", "lose", "win" };
     static GameObject confirm, next;
 
@@ -31,6 +31,7 @@ public static class Host
     public static void Start()
     {
         Engine.Reset();
+        (Input.mousePosition, Input.mouseHeld) = (new Vector3(Screen.width / 2f, Screen.height / 2f), false);
         Engine.scenes.Clear();
         Engine.scenes.AddRange(new Action[] { () => Menu("Dice and cards"), Game, () => Menu("You lost: no candle is left."), () => Menu("You won: the debt is paid.") });
         SceneManager.LoadScene(0);

@@ -31,13 +31,12 @@ namespace UnityEngine
             objects.ToList().ForEach(Kill);
             timers.Clear();
             DOTween.active.Clear();
-            (clock, Time.time, scene, nextScene, quit) = (0, 0, -1, -1, false);
+            (clock, scene, nextScene, quit) = (0, -1, -1, false);
         }
 
         public static void Frame()
         {
             clock += Time.deltaTime;
-            Time.time = (float)clock;
             foreach (var b in All<MonoBehaviour>())
             {
                 if (b.destroyed || !b.enabled || !b.gameObject.activeInHierarchy) continue;
