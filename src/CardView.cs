@@ -166,7 +166,7 @@ public class CardView : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
         if (!TryGetPointerOnDragPlane(e, out Vector3 point)) return;
         // Restarting a short tween on each event makes the card trail the pointer smoothly.
         followTween.Kill();
-        followTween = transform.DOMove(point, dragFollowDuration).SetEase(Ease.OutQuad).SetLink(gameObject);
+        followTween = transform.DOMove(point + grabOffset, dragFollowDuration).SetEase(Ease.OutQuad).SetLink(gameObject);
     }
 
     public void OnEndDrag(PointerEventData e)

@@ -143,13 +143,13 @@ public class DiceSelectionManager : MonoBehaviour
         for (int i = 0; i < playerSelector.Count; i++)
         {
             playerSelector[i].transform.DOScale(0,diceAppearTime * 0.6f);
-            Destroy(playerSelector[i],diceAppearTime);
+            Destroy(playerSelector[i].gameObject,diceAppearTime);
         }
 
         for (int i = 0; i < enemySelector.Count; i++)
         {
             enemySelector[i].transform.DOScale(0,diceAppearTime * 0.6f);
-            Destroy(enemySelector[i],diceAppearTime);
+            Destroy(enemySelector[i].gameObject,diceAppearTime);
         }
 
         playerSelector = null;

@@ -32,7 +32,7 @@ public class DiceSide : MonoBehaviour
 
     public bool IsSideActive()
     {
-        var objs = Physics.OverlapBox(BoxCollider.center,BoxCollider.size,transform.rotation,layerMask);
+        var objs = Physics.OverlapBox(transform.TransformPoint(BoxCollider.center),BoxCollider.size * 0.5f,transform.rotation,layerMask);
         
         if(objs.Length > 0) return true;
 

@@ -60,10 +60,10 @@ public class RenderTexturePhysicsRaycaster : BaseRaycaster
         if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(rt, screenPos, uiCam, out var local))
             return false;
 
-        // 0..1 across the image. Values outside are kept, so a ray is still returned with inside
-        // false.
+        // 0..1 across the image, clamped at its edge, so inside is read from the rect itself. A ray
+        // is still returned with inside false.
         var norm = Rect.PointToNormalized(rt.rect, local);
-        inside = norm.x >= 0 && norm.x <= 1 && norm.y >= 0 && norm.y <= 1;
+        inside = rt.rect.Contains(local);
 
         var uv = display.uvRect;
         // Applies the image's uvRect: with x 0.5 and width 0.5, a point at 0.5 maps to 0.75.

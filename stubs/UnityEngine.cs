@@ -236,8 +236,9 @@ namespace UnityEngine
     {
         public float x, y, width, height;
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-        /// <summary>0..1 across the rect; points outside give values outside that range.</summary>
-        public static Vector2 PointToNormalized(Rect r, Vector2 p) => new((p.x - r.x) / r.width, (p.y - r.y) / r.height);
+        /// <summary>0..1 across the rect; points outside are clamped to its edge.</summary>
+        public static Vector2 PointToNormalized(Rect r, Vector2 p) => new(Mathf.Clamp01((p.x - r.x) / r.width), Mathf.Clamp01((p.y - r.y) / r.height));
+        public bool Contains(Vector2 p) => p.x >= x && p.x < x + width && p.y >= y && p.y < y + height;
     }
 
     public struct Color

@@ -173,6 +173,8 @@ public class JobTests
         raycaster.Raycast(new PointerEventData { position = Host.OnScreen(card.transform.position) }, results);
         Assert.Equal(card.gameObject, results.Single().gameObject);
         results.Clear();
+        var edge = raycaster.eventCamera.ScreenPointToRay(new Vector3(0, 360));
+        card.transform.position = edge.origin + edge.direction * 10;
         raycaster.Raycast(new PointerEventData { position = new Vector2(-5, 360) }, results);
         Assert.Empty(results);
         Engine.All<RawImage>().Single().uvRect = new Rect(0.5f, 0, 0.5f, 1);
