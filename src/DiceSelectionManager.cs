@@ -71,13 +71,13 @@ public class DiceSelectionManager : MonoBehaviour
     /// Index i of the types matches index i of the selectors, as ShowDices builds them in order. A
     /// die without a card gets DefaultCardEffect, so cardEffect is never null.
     /// </summary>
-    private List<DiceData> MakeReadyDices(List<DiceType> currentPlayerDices, List<SelectorDice> playerSelector)
+    private List<DiceData> MakeReadyDices(List<DiceType> diceTypes, List<SelectorDice> selectors)
     {
         List<DiceData> res = new List<DiceData>();
-        for (int i = 0; i < currentPlayerDices.Count; i++)
+        for (int i = 0; i < diceTypes.Count; i++)
         {
-            var effect = playerSelector[i].currentCardEffect != null ? playerSelector[i].currentCardEffect : new DefaultCardEffect();
-            var data = new DiceData(currentPlayerDices[i], effect);
+            var effect = selectors[i].currentCardEffect != null ? selectors[i].currentCardEffect : new DefaultCardEffect();
+            var data = new DiceData(diceTypes[i], effect);
             res.Add(data);
         }
 
