@@ -18,21 +18,21 @@ public class DiceSide : MonoBehaviour
     public float extandScale;
     public float jumpheight;
 
-    private BoxCollider BoxCollider;
+    private BoxCollider boxCollider;
 
     private float defaultSize;
     
     private void Start()
     {
-        BoxCollider = GetComponent<BoxCollider>();
+        boxCollider = GetComponent<BoxCollider>();
         defaultSize = visualCount.localScale.x;
         // A trigger, so the side does not change the die's physics.
-        BoxCollider.isTrigger = true;
+        boxCollider.isTrigger = true;
     }
 
     public bool IsSideActive()
     {
-        var objs = Physics.OverlapBox(transform.TransformPoint(BoxCollider.center),BoxCollider.size * 0.5f,transform.rotation,layerMask);
+        var objs = Physics.OverlapBox(transform.TransformPoint(boxCollider.center),boxCollider.size * 0.5f,transform.rotation,layerMask);
         
         if(objs.Length > 0) return true;
 
