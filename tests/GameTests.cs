@@ -9,8 +9,8 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>One test a job, through the host's scenes, frame loop, pointer and buttons.</summary>
-public class JobTests
+/// <summary>What the player does, through the host's scenes, frame loop, pointer and buttons.</summary>
+public class PlayTests
 {
     /// <summary>Seed 1 deals 3 cards; seed 2 none, with 4 player and 3 enemy dice; seed 3 deals
     /// AdditionScore and CritDamage, with 2 player and 4 enemy dice.</summary>
@@ -207,7 +207,7 @@ public class JobTests
     }
 }
 
-/// <summary>The rules the jobs rest on.</summary>
+/// <summary>The rules that play rests on.</summary>
 public class RuleTests
 {
     [Theory]
@@ -227,7 +227,7 @@ public class RuleTests
     [InlineData(5, 4, DiceType.D6, 14, 10)]
     public void CardEffectsChangeTheScores(int effect, int value, DiceType type, int player, int enemy)
     {
-        JobTests.Start();
+        PlayTests.Start();
         var score = ScoreCountManager.instance = new GameObject().AddComponent<ScoreCountManager>();
         score.currentPlayerScore = score.currentEnemyScore = 10;
         CardEffect[] effects = { new _2XCardEffect(), new AdditionScoreCardEffect(), new CritDamageCardEffect(), new HalfCardEffect(), new StealCardEffect(), new DefaultCardEffect() };
@@ -238,7 +238,7 @@ public class RuleTests
     [Fact]
     public void CardsKeepTheSidesBalanced()
     {
-        JobTests.Play(1);
+        PlayTests.Play(1);
         var selection = DiceSelectionManager.instance;
         Assert.True(selection.IsAllowed(true));
         selection.AddCardTo(true);
@@ -253,7 +253,7 @@ public class RuleTests
     [Fact]
     public void CountingWaitsForEveryDieAndGoesToTheHigherScore()
     {
-        JobTests.Play(2);
+        PlayTests.Play(2);
         var score = ScoreCountManager.instance;
         var animator = GameManager.instance.canvasAnimator;
         Dice Die(bool isPlayers)
@@ -283,7 +283,7 @@ public class RuleTests
     [Fact]
     public void AnOutOfRangeIndexAppendsTheCard()
     {
-        JobTests.Play(3);
+        PlayTests.Play(3);
         var hand = CardManager.instance.hand;
         var card = Host.Hand()[0];
         hand.RemoveCard(card);
